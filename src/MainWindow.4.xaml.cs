@@ -1,0 +1,323 @@
+using MahApps.Metro.Controls;
+using Microsoft.CSharp.RuntimeBinder;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Net;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Get_Flickr
+{
+    public partial class MainWindow : MetroWindow
+    {
+        private void Getlink_DoWork(object sender, DoWorkEventArgs e)
+        {
+            // err is reset on every run, so it counts only download failures from this run.
+            err = 0;
+            string text = "";
+            dynamic obj = "";
+            string text2 = "";
+            string userid = "";
+            // Every progress message keeps the form "status|detail", and the second part may be
+            // blank.
+            getlink.ReportProgress(0, "checking link| ");
+            var gx = new List<string>();
+            // Only the five mode codes pht, alb, gal, grp and fav set a request; any other value
+            // leaves text empty, and the run then ends without reporting anything.
+            bool flag = mode == "pht";
+            if (flag)
+            {
+                obj = checkUser(url);
+                bool flag2 = obj.Split(new char[]
+                {
+                    '|'
+                })[0] == "ok";
+                if (flag2)
+                {
+                    userid = obj.Split(new char[]
+                    {
+                        '|'
+                    })[1];
+                    text = "https://www.flickr.com/services/rest/?format=json&api_key=YOUR_API_KEY&nojsoncallback=1&method=flickr.people.getPhotos&per_page=500&user_id=" + userid;
+                    // Used as the folder name and the file name suffix later, together with mode.
+                    text2 = "photos|photo";
+                }
+                else
+                {
+                    getlink.ReportProgress(0, "Error: " + obj.Split(new char[]
+                    {
+                        '|'
+                    })[1] + "| ");
+                }
+            }
+            else
+            {
+                bool flag3 = mode == "alb";
+                if (flag3)
+                {
+                    try
+                    {
+                        obj = json_decode(curl("https://www.flickr.com/services/rest/?method=flickr.photosets.getPhotos&format=json&api_key=YOUR_API_KEY&nojsoncallback=1&photoset_id=" + url.Split(new char[]
+                        {
+                            '/'
+                        })[6]));
+                        bool flag4 = obj["stat"] == "ok";
+                        if (flag4)
+                        {
+                            userid = obj["photoset"]["id"];
+                            text = "https://www.flickr.com/services/rest/?format=json&api_key=YOUR_API_KEY&nojsoncallback=1&method=flickr.photosets.getPhotos&per_page=500&photoset_id=" + userid;
+                            // text2 holds "wrapper|list" as the two JSON keys for the photo array.
+                            // Albums answer under "photoset" and every other method under
+                            // "photos", which is why this one differs.
+                            text2 = "photoset|photo";
+                        }
+                        else
+                        {
+                            getlink.ReportProgress(0, "Error: " + obj["message"] + "| ");
+                        }
+                    }
+                    catch
+                    {
+                        getlink.ReportProgress(0, "Error: Album not found| ");
+                    }
+                }
+                else
+                {
+                    bool flag5 = mode == "gal";
+                    if (flag5)
+                    {
+                        obj = checkGallery(url);
+                        bool flag6 = obj.Split(new char[]
+                        {
+                            '|'
+                        })[0] == "ok";
+                        if (flag6)
+                        {
+                            userid = obj.Split(new char[]
+                            {
+                                '|'
+                            })[1];
+                            text = "https://www.flickr.com/services/rest/?format=json&api_key=YOUR_API_KEY&nojsoncallback=1&method=flickr.galleries.getPhotos&per_page=500&gallery_id=" + userid;
+                            text2 = "photos|photo";
+                        }
+                        else
+                        {
+                            getlink.ReportProgress(0, "Error: " + obj.Split(new char[]
+                            {
+                                '|'
+                            })[1] + "| ");
+                        }
+                    }
+                    else
+                    {
+                        bool flag7 = mode == "grp";
+                        if (flag7)
+                        {
+                            obj = checkGroup(url);
+                            bool flag8 = obj.Split(new char[]
+                            {
+                                '|'
+                            })[0] == "ok";
+                            if (flag8)
+                            {
+                                userid = obj.Split(new char[]
+                                {
+                                    '|'
+                                })[1];
+                                text = "https://www.flickr.com/services/rest/?format=json&api_key=YOUR_API_KEY&nojsoncallback=1&method=flickr.groups.pools.getPhotos&per_page=500&group_id=" + userid;
+                                text2 = "photos|photo";
+                            }
+                            else
+                            {
+                                getlink.ReportProgress(0, "Error: " + obj.Split(new char[]
+                                {
+                                    '|'
+                                })[1] + "| ");
+                            }
+                        }
+                        else
+                        {
+                            bool flag9 = mode == "fav";
+                            if (flag9)
+                            {
+                                // Favourites reuse the user lookup; only the API method differs
+                                // from the pht branch.
+                                obj = checkUser(url);
+                                bool flag10 = obj.Split(new char[]
+                                {
+                                    '|'
+                                })[0] == "ok";
+                                if (flag10)
+                                {
+                                    userid = obj.Split(new char[]
+                                    {
+                                        '|'
+                                    })[1];
+                                    text = "https://www.flickr.com/services/rest/?format=json&api_key=YOUR_API_KEY&nojsoncallback=1&method=flickr.favorites.getList&per_page=500&user_id=" + userid;
+                                    text2 = "photos|photo";
+                                }
+                                else
+                                {
+                                    getlink.ReportProgress(0, "Error: " + obj.Split(new char[]
+                                    {
+                                        '|'
+                                    })[1] + "| ");
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            // This works as the success flag: text stays empty whenever the link check fails or
+            // throws, so an error message already sent is the last report.
+            bool flag11 = text != "";
+            if (flag11)
+            {
+                getlink.ReportProgress(0, "parsing ...| ");
+                dynamic obj2 = "";
+                int num = 0;
+                // Pages are counted from 1. The page count is reread from each response, so the
+                // loop stops after the last page the service reports. It still runs once when that
+                // count is 0.
+                int num2 = 1;
+                while (true)
+                {
+                    obj2 = json_decode(curl(text + "&page=" + num2));
+                    for (int i = 0; i < obj2[text2.Split(new char[]
+                    {
+                        '|'
+                    })[0]][text2.Split(new char[]
+                    {
+                        '|'
+                    })[1]].Count; i++)
+                    {
+                        bool cancellationPending = getlink.CancellationPending;
+                        if (cancellationPending)
+                        {
+                            e.Cancel = true;
+                            // Cancelling here returns before any download or file write, so the
+                            // collected addresses are dropped.
+                            getlink.ReportProgress(0, "Cancelled|");
+                            return;
+                        }
+                        // The same photo is requested again after every exception, and the loop
+                        // only moves on to the next index once getpic returns.
+                        while (true)
+                        {
+                            try
+                            {
+                                gx.Add(getpic(obj2[text2.Split(new char[]
+                                {
+                                    '|'
+                                })[0]][text2.Split(new char[]
+                                {
+                                    '|'
+                                })[1]][i]["id"].ToString()));
+                            }
+                            catch (Exception ex)
+                            {
+                                // The percentage is the photos done over the service's total. For
+                                // example, 250 of 1000 gives 25. This value is reported on each
+                                // failed attempt, along with the exception text.
+                                getlink.ReportProgress((int)((double)num / (double)obj2[text2.Split(new char[]
+                                {
+                                    '|'
+                                })[0]]["total"] * 100.0), ex.ToString() + "|" + num + "/" + obj2[text2.Split(new char[]
+                                {
+                                    '|'
+                                })[0]]["total"]);
+                                continue;
+                            }
+                            break;
+                        }
+                        // num counts photos across all pages, unlike i, which restarts on every
+                        // page.
+                        num++;
+                        getlink.ReportProgress((int)((double)num / (double)obj2[text2.Split(new char[]
+                        {
+                            '|'
+                        })[0]]["total"] * 100.0), "Parsing...|" + num + "/" + obj2[text2.Split(new char[]
+                        {
+                            '|'
+                        })[0]]["total"]);
+                    }
+                    num2++;
+                    bool flag13 = num2 > (int)obj2[text2.Split(new char[]
+                    {
+                        '|'
+                    })[0]]["pages"];
+                    if (flag13)
+                    {
+                        break;
+                    }
+                }
+                bool download = this.download;
+                if (download)
+                {
+                    getlink.ReportProgress(0, "Downloading ...|");
+                    // The folder is relative to the working directory, for example "alb/123".
+                    // CreateDirectory does nothing when it already exists.
+                    string text3 = mode + "/" + userid;
+                    Directory.CreateDirectory(text3);
+                    int num3 = 0;
+                    using (WebClient webClient = new WebClient())
+                    {
+                        foreach (string text4 in gx)
+                        {
+                            bool cancellationPending2 = getlink.CancellationPending;
+                            if (cancellationPending2)
+                            {
+                                // Files already downloaded stay in the folder when the run is
+                                // cancelled.
+                                e.Cancel = true;
+                                return;
+                            }
+                            try
+                            {
+                                // The file is named after the last '/' piece of the address. For
+                                // example, ".../abc_o.jpg" becomes "abc_o.jpg", so an existing
+                                // file with that name is overwritten.
+                                webClient.DownloadFile(text4, text3 + "/" + text4.Split(new char[]
+                                {
+                                    '/'
+                                })[text4.Split(new char[]
+                                {
+                                    '/'
+                                }).Length - 1]);
+                            }
+                            catch
+                            {
+                                err++;
+                                // Failed addresses are appended to error.txt, which is kept across
+                                // runs, one line per failure, and the download goes on.
+                                StreamWriter streamWriter = new StreamWriter("error.txt", true);
+                                streamWriter.WriteLine(text4);
+                                streamWriter.Close();
+                            }
+                            num3++;
+                            // Download progress is measured against gx.Count, the addresses
+                            // actually collected, and not the service total.
+                            getlink.ReportProgress((int)((double)num3 / (double)gx.Count * 100.0), "Downloading...|" + num3 + "/" + gx.Count);
+                        }
+                    }
+                }
+                else
+                {
+                    // This opens in overwrite mode, so an earlier list for the same mode and id is
+                    // replaced.
+                    StreamWriter streamWriter2 = new StreamWriter(mode + "-" + userid + ".txt");
+                    getlink.ReportProgress(100, "Writting to file..." + mode + "-" + userid + ".txt| ");
+                    foreach (string value in gx)
+                    {
+                        streamWriter2.WriteLine(value);
+                    }
+                    streamWriter2.Close();
+                }
+                getlink.ReportProgress(100, "Done !!!|");
+            }
+        }
+    }
+}

@@ -1,0 +1,97 @@
+namespace Get_Flickr {
+    using System;
+    using System.Windows;
+    using System.Windows.Automation;
+    using System.Windows.Controls;
+    using System.Windows.Controls.Primitives;
+    using System.Windows.Documents;
+    using System.Windows.Ink;
+    using System.Windows.Markup;
+    using System.Windows.Media.Animation;
+    using System.Windows.Media.Effects;
+    using System.Windows.Media.Media3D;
+    using System.Windows.Media.TextFormatting;
+    using System.Collections.Generic;
+    using System.ComponentModel;
+    using System.Runtime;
+    using System.IO;
+    using MahApps.Metro.Controls;
+    
+    
+    /// <summary>
+    /// MainWindow
+    /// </summary>
+    public partial class MainWindow : MahApps.Metro.Controls.MetroWindow, System.Windows.Markup.IComponentConnector {
+
+        private void spec_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e) {
+            string link = "";
+            dynamic link2;
+            string userid;
+            spec.ReportProgress(0, "checking link| ");
+            List<string> urls = new List<string>();
+            link2 = checkUser(url);
+            if ((link2.Split('|')[0] == "ok")) {
+                userid = link2.Split('|')[1];
+                link = "https://www.flickr.com/services/rest/?format=json&api_key=YOUR_FLICKR_API_KEY&nojsoncallback=1&method=flickr.photosets.getList&per_page=500&user_id=" + userid;
+
+                var status = 1;
+                dynamic oj = json_decode(curl(link));
+                var count = 0;
+
+                System.IO.Directory.CreateDirectory(userid);
+
+                while (status <= (int)oj.photosets.pages) {
+                    try {
+                        oj = json_decode(curl((link + ("&page=" + status))));
+                    }
+                    catch  {
+                        spec.ReportProgress(0, "retry| ");
+                        continue;
+                    }
+                    
+                    foreach (var item in oj.photosets.photoset) {
+                        count += 1;
+                        var p = 1;
+
+                        List<string> linkpost = new List<string>();
+                        var current = 0;
+                        var oj2 = json_decode(curl(("https://www.flickr.com/services/rest/?format=json&api_key=YOUR_FLICKR_API_KEY&nojsoncallback=1&method=flickr.photosets.getPhotos&photoset_id=" 
+                                        + item.id)));
+                        while (p <= (int)oj2.photoset.pages) {
+                            try {
+                                oj2 = json_decode(curl(("https://www.flickr.com/services/rest/?format=json&api_key=YOUR_FLICKR_API_KEY&nojsoncallback=1&method=flickr.photosets.getPhotos&photoset_id=" 
+                                            + (item.id + ("&page=" + p)))));
+                            }
+                            catch  {
+                                spec.ReportProgress(0, "retry| ");
+                                continue;
+                            }
+                            
+                            foreach (var itemPhoto in oj2.photoset.photo) {
+                                linkpost.Add(getpic(((string)(itemPhoto.id))));
+                                current += 1;
+                                spec.ReportProgress(((int)(count 
+                                                    / ((double)(oj.photosets.total)))), ((((((count + "/") 
+                                                + (oj.photosets.total + " ")) 
+                                                + (current + "/")) 
+                                                + oj2.photoset.total) 
+                                                + "|")));
+                            }
+                            p += 1;
+                        }
+                        spec.ReportProgress(0, "Writting to file ...| ");
+                        System.IO.File.WriteAllLines((userid + ("/alb-" + (item.id + ".txt"))), linkpost);
+                        spec.ReportProgress(0, "Write to file completed !!!| ");
+                    }
+
+                    status += 1;
+                }
+                spec.ReportProgress(0, "Done !!!| ");
+            }
+            else {
+                getlink.ReportProgress(0, ("Error: " + (link2.Split('|')[1] + "| ")));
+                return;
+            }
+        }
+    }
+}
