@@ -70,7 +70,7 @@ namespace Get_Flickr {
                             foreach (var itemPhoto in oj2.photoset.photo) {
                                 linkpost.Add(getpic(((string)(itemPhoto.id))));
                                 current += 1;
-                                spec.ReportProgress(((int)(count 
+                                spec.ReportProgress(((int)(count * 100.0 
                                                     / ((double)(oj.photosets.total)))), ((((((count + "/") 
                                                 + (oj.photosets.total + " ")) 
                                                 + (current + "/")) 
@@ -89,7 +89,7 @@ namespace Get_Flickr {
                 spec.ReportProgress(0, "Done !!!| ");
             }
             else {
-                getlink.ReportProgress(0, ("Error: " + (link2.Split('|')[1] + "| ")));
+                spec.ReportProgress(0, ("Error: " + (link2.Split('|')[1] + "| ")));
                 return;
             }
         }
