@@ -18,7 +18,7 @@ namespace Get_Flickr
         private string checkGroup(string link)
         {
             // nojsoncallback=1 requests bare JSON rather than a callback-wrapped reply.
-            dynamic data = json_decode(curl("https://www.flickr.com/services/rest/?method=flickr.urls.lookupGroup&format=json&api_key=YOUR_FLICKR_API_KEY&nojsoncallback=1&url=" + link));
+            dynamic data = json_decode(curl("https://www.flickr.com/services/rest/?method=flickr.urls.lookupGroup&format=json&api_key=YOUR_FLICKR_API_KEY&nojsoncallback=1&url=" + System.Uri.EscapeDataString(link)));
             return (data["stat"] == "ok") ? data["stat"] + "|" + data["group"]["id"] : data["stat"] + "|" + data["message"];
         }
     }

@@ -14,7 +14,7 @@ namespace Get_Flickr
     {
         string checkGallery(string link) /* GalleryURL Decoder */
         {
-            var geturl = json_decode(curl("https://www.flickr.com/services/rest/?method=flickr.urls.lookupGallery&format=json&api_key=YOUR_API_KEY&nojsoncallback=1&url=" + link));
+            var geturl = json_decode(curl("https://www.flickr.com/services/rest/?method=flickr.urls.lookupGallery&format=json&api_key=YOUR_API_KEY&nojsoncallback=1&url=" + Uri.EscapeDataString(link)));
 
             // The lookup answers with "stat" set to "ok" on success; any other value is treated as
             // failure and carries a "message" field instead of a "gallery" object.
@@ -47,18 +47,19 @@ namespace Get_Flickr
         {
             // Create a request for the URL.
             WebRequest request = WebRequest.Create(url);
-            // Get the response.
-            WebResponse response = request.GetResponse();
-            // Get the stream containing content returned by the server.
-            Stream dataStream = response.GetResponseStream();
-            // Open the stream using a StreamReader for easy access.
-            StreamReader reader = new StreamReader(dataStream);
-            // Read the content.
-            string responseFromServer = reader.ReadToEnd();
-            // Cleanup the streams and the response.
-            reader.Close();
-            response.Close();
-            return responseFromServer;
+            // Get the response; it is closed even when reading it fails.
+            using (WebResponse response = request.GetResponse())
+            {
+                // Get the stream containing content returned by the server.
+                Stream dataStream = response.GetResponseStream();
+                // Open the stream using a StreamReader for easy access.
+                StreamReader reader = new StreamReader(dataStream);
+                // Read the content.
+                string responseFromServer = reader.ReadToEnd();
+                // Cleanup the streams.
+                reader.Close();
+                return responseFromServer;
+            }
         }
 
         private void start_Click(object sender, RoutedEventArgs e)
@@ -128,7 +129,7 @@ namespace Get_Flickr
             this.start.IsEnabled = true;
             this.progress.IsIndeterminate = true;
             // This shows the err counter, which is expected to be updated by the worker.
-            this.stat.Content = this.err + " error";
+            this.stat.Content = this.err + " error" + (e.Error != null ? ": " + e.Error.Message : "");
         }
 
         private void spec_ProgressChanged(object sender, ProgressChangedEventArgs e)

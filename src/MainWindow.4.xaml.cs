@@ -15,7 +15,8 @@ namespace Get_Flickr
     {
         private void Getlink_DoWork(object sender, DoWorkEventArgs e)
         {
-            // err is reset on every run, so it counts only download failures from this run.
+            // err is reset on every run, so it counts only the photos skipped and the downloads
+            // failed in this run.
             err = 0;
             string text = "";
             dynamic obj = "";
@@ -203,8 +204,9 @@ namespace Get_Flickr
                             getlink.ReportProgress(0, "Cancelled|");
                             return;
                         }
-                        // The same photo is requested again after every exception, and the loop
-                        // only moves on to the next index once getpic returns.
+                        // The same photo is requested up to five times, a second apart; after that,
+                        // or once a cancel is pending, it is skipped and counted in err.
+                        int tries = 0;
                         while (true)
                         {
                             try
@@ -229,7 +231,12 @@ namespace Get_Flickr
                                 {
                                     '|'
                                 })[0]]["total"]);
-                                continue;
+                                if (++tries < 5 && !getlink.CancellationPending)
+                                {
+                                    System.Threading.Thread.Sleep(1000);
+                                    continue;
+                                }
+                                err++;
                             }
                             break;
                         }

@@ -20,7 +20,7 @@ namespace Get_Flickr
             down.IsEnabled = true;
             start.IsEnabled = true;
             progress.IsIndeterminate = true;
-            stat.Content = err + " error";
+            stat.Content = err + " error" + (e.Error != null ? ": " + e.Error.Message : "");
         }   
 
         private void Getlink_ProgressChanged(object sender, ProgressChangedEventArgs e)
@@ -110,7 +110,7 @@ namespace Get_Flickr
         {
             dro.IsEnabled = true;
             fuck.IsIndeterminate = true;
-            dro.Content = "Drag file here" + Environment.NewLine + error + " error";
+            dro.Content = "Drag file here" + Environment.NewLine + error + " error" + (e.Error != null ? Environment.NewLine + e.Error.Message : "");
         }
 
         private void Dow_ProgressChanged(object sender, ProgressChangedEventArgs e)
@@ -129,9 +129,9 @@ namespace Get_Flickr
                 string folder = "";
                 if (!file.Contains("error"))
                 {
-                    // A name like "a-b.txt" gives folder "a/b". It is cut at the first '.', so a
-                    // dot in a parent directory breaks this, and a name without '-' throws.
-                    folder = file.Split('.')[0].Split('-')[0] + "/" + file.Split('.')[0].Split('-')[1];
+                    // A name like "a-b.txt" gives folder "a/b" beside the list; a name without '-'
+                    // throws.
+                    folder = Path.GetDirectoryName(file) + "/" + Path.GetFileNameWithoutExtension(file).Split('-')[0] + "/" + Path.GetFileNameWithoutExtension(file).Split('-')[1];
                 }
                 else
                 {
@@ -171,7 +171,7 @@ namespace Get_Flickr
                 }
                 // Renaming to "-done.txt" marks the list as finished; this throws if that name
                 // already exists.
-                File.Move(file, file.Split('.')[0] + "-done.txt");
+                File.Move(file, Path.ChangeExtension(file, null) + "-done.txt");
             }
         }
 

@@ -37,6 +37,7 @@ namespace Get_Flickr {
                 var status = 1;
                 dynamic oj = json_decode(curl(link));
                 var count = 0;
+                var tries = 0;
 
                 System.IO.Directory.CreateDirectory(userid);
 
@@ -45,9 +46,14 @@ namespace Get_Flickr {
                         oj = json_decode(curl((link + ("&page=" + status))));
                     }
                     catch  {
+                        if (++tries >= 5) {
+                            throw;
+                        }
                         spec.ReportProgress(0, "retry| ");
+                        System.Threading.Thread.Sleep(1000);
                         continue;
                     }
+                    tries = 0;
                     
                     foreach (var item in oj.photosets.photoset) {
                         count += 1;
@@ -63,9 +69,14 @@ namespace Get_Flickr {
                                             + (item.id + ("&page=" + p)))));
                             }
                             catch  {
+                                if (++tries >= 5) {
+                                    throw;
+                                }
                                 spec.ReportProgress(0, "retry| ");
+                                System.Threading.Thread.Sleep(1000);
                                 continue;
                             }
+                            tries = 0;
                             
                             foreach (var itemPhoto in oj2.photoset.photo) {
                                 linkpost.Add(getpic(((string)(itemPhoto.id))));

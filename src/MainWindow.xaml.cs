@@ -30,8 +30,7 @@ namespace Get_Flickr
         /// </summary>
         private string checkUser(string link)
         {
-            // The link is appended as is, not URL-encoded.
-            dynamic li = json_decode(curl("https://www.flickr.com/services/rest/?method=flickr.urls.lookupUser&format=json&api_key=YOUR_API_KEY&nojsoncallback=1&url=" + link));
+            dynamic li = json_decode(curl("https://www.flickr.com/services/rest/?method=flickr.urls.lookupUser&format=json&api_key=YOUR_API_KEY&nojsoncallback=1&url=" + System.Uri.EscapeDataString(link)));
             if (li["stat"] == "ok")
                 return li["stat"] + "|" + li["user"]["id"];
 
