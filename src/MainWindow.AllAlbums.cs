@@ -28,9 +28,8 @@ namespace Get_Flickr {
             dynamic link2;
             string userid;
             spec.ReportProgress(0, "checking link| ");
-            List<string> urls = new List<string>();
             link2 = checkUser(url);
-            if ((link2.Split('|')[0] == "ok")) {
+            if (link2.Split('|')[0] == "ok") {
                 userid = link2.Split('|')[1];
                 link = "https://www.flickr.com/services/rest/?format=json&api_key=YOUR_FLICKR_API_KEY&nojsoncallback=1&method=flickr.photosets.getList&per_page=500&user_id=" + userid;
 
@@ -43,7 +42,7 @@ namespace Get_Flickr {
 
                 while (status <= (int)oj.photosets.pages) {
                     try {
-                        oj = json_decode(curl((link + ("&page=" + status))));
+                        oj = json_decode(curl(link + "&page=" + status));
                     }
                     catch  {
                         if (++tries >= 5) {
@@ -61,12 +60,12 @@ namespace Get_Flickr {
 
                         List<string> linkpost = new List<string>();
                         var current = 0;
-                        var oj2 = json_decode(curl(("https://www.flickr.com/services/rest/?format=json&api_key=YOUR_FLICKR_API_KEY&nojsoncallback=1&method=flickr.photosets.getPhotos&photoset_id=" 
-                                        + item.id)));
+                        var oj2 = json_decode(curl("https://www.flickr.com/services/rest/?format=json&api_key=YOUR_FLICKR_API_KEY&nojsoncallback=1&method=flickr.photosets.getPhotos&photoset_id=" 
+                                        + item.id));
                         while (p <= (int)oj2.photoset.pages) {
                             try {
-                                oj2 = json_decode(curl(("https://www.flickr.com/services/rest/?format=json&api_key=YOUR_FLICKR_API_KEY&nojsoncallback=1&method=flickr.photosets.getPhotos&photoset_id=" 
-                                            + (item.id + ("&page=" + p)))));
+                                oj2 = json_decode(curl("https://www.flickr.com/services/rest/?format=json&api_key=YOUR_FLICKR_API_KEY&nojsoncallback=1&method=flickr.photosets.getPhotos&photoset_id=" 
+                                            + item.id + "&page=" + p));
                             }
                             catch  {
                                 if (++tries >= 5) {
@@ -79,19 +78,14 @@ namespace Get_Flickr {
                             tries = 0;
                             
                             foreach (var itemPhoto in oj2.photoset.photo) {
-                                linkpost.Add(getpic(((string)(itemPhoto.id))));
+                                linkpost.Add(getpic((string)itemPhoto.id));
                                 current += 1;
-                                spec.ReportProgress(((int)(count * 100.0 
-                                                    / ((double)(oj.photosets.total)))), ((((((count + "/") 
-                                                + (oj.photosets.total + " ")) 
-                                                + (current + "/")) 
-                                                + oj2.photoset.total) 
-                                                + "|")));
+                                spec.ReportProgress((int)(count * 100.0 / (double)oj.photosets.total), count + "/" + oj.photosets.total + " " + current + "/" + oj2.photoset.total + "|");
                             }
                             p += 1;
                         }
                         spec.ReportProgress(0, "Writting to file ...| ");
-                        System.IO.File.WriteAllLines((userid + ("/alb-" + (item.id + ".txt"))), linkpost);
+                        System.IO.File.WriteAllLines(userid + "/alb-" + item.id + ".txt", linkpost);
                         spec.ReportProgress(0, "Write to file completed !!!| ");
                     }
 
@@ -100,7 +94,7 @@ namespace Get_Flickr {
                 spec.ReportProgress(0, "Done !!!| ");
             }
             else {
-                spec.ReportProgress(0, ("Error: " + (link2.Split('|')[1] + "| ")));
+                spec.ReportProgress(0, "Error: " + link2.Split('|')[1] + "| ");
                 return;
             }
         }

@@ -28,15 +28,13 @@ namespace Get_Flickr
             var gx = new List<string>();
             // Only the five mode codes pht, alb, gal, grp and fav set a request; any other value
             // leaves text empty, and the run then ends without reporting anything.
-            bool flag = mode == "pht";
-            if (flag)
+            if (mode == "pht")
             {
                 obj = checkUser(url);
-                bool flag2 = obj.Split(new char[]
+                if (obj.Split(new char[]
                 {
                     '|'
-                })[0] == "ok";
-                if (flag2)
+                })[0] == "ok")
                 {
                     userid = obj.Split(new char[]
                     {
@@ -56,8 +54,7 @@ namespace Get_Flickr
             }
             else
             {
-                bool flag3 = mode == "alb";
-                if (flag3)
+                if (mode == "alb")
                 {
                     try
                     {
@@ -65,8 +62,7 @@ namespace Get_Flickr
                         {
                             '/'
                         })[6]));
-                        bool flag4 = obj["stat"] == "ok";
-                        if (flag4)
+                        if (obj["stat"] == "ok")
                         {
                             userid = obj["photoset"]["id"];
                             text = "https://www.flickr.com/services/rest/?format=json&api_key=YOUR_API_KEY&nojsoncallback=1&method=flickr.photosets.getPhotos&per_page=500&photoset_id=" + userid;
@@ -87,15 +83,13 @@ namespace Get_Flickr
                 }
                 else
                 {
-                    bool flag5 = mode == "gal";
-                    if (flag5)
+                    if (mode == "gal")
                     {
                         obj = checkGallery(url);
-                        bool flag6 = obj.Split(new char[]
+                        if (obj.Split(new char[]
                         {
                             '|'
-                        })[0] == "ok";
-                        if (flag6)
+                        })[0] == "ok")
                         {
                             userid = obj.Split(new char[]
                             {
@@ -114,15 +108,13 @@ namespace Get_Flickr
                     }
                     else
                     {
-                        bool flag7 = mode == "grp";
-                        if (flag7)
+                        if (mode == "grp")
                         {
                             obj = checkGroup(url);
-                            bool flag8 = obj.Split(new char[]
+                            if (obj.Split(new char[]
                             {
                                 '|'
-                            })[0] == "ok";
-                            if (flag8)
+                            })[0] == "ok")
                             {
                                 userid = obj.Split(new char[]
                                 {
@@ -141,17 +133,15 @@ namespace Get_Flickr
                         }
                         else
                         {
-                            bool flag9 = mode == "fav";
-                            if (flag9)
+                            if (mode == "fav")
                             {
                                 // Favourites reuse the user lookup; only the API method differs
                                 // from the pht branch.
                                 obj = checkUser(url);
-                                bool flag10 = obj.Split(new char[]
+                                if (obj.Split(new char[]
                                 {
                                     '|'
-                                })[0] == "ok";
-                                if (flag10)
+                                })[0] == "ok")
                                 {
                                     userid = obj.Split(new char[]
                                     {
@@ -174,8 +164,7 @@ namespace Get_Flickr
             }
             // This works as the success flag: text stays empty whenever the link check fails or
             // throws, so an error message already sent is the last report.
-            bool flag11 = text != "";
-            if (flag11)
+            if (text != "")
             {
                 getlink.ReportProgress(0, "parsing ...| ");
                 dynamic obj2 = "";
@@ -195,8 +184,7 @@ namespace Get_Flickr
                         '|'
                     })[1]].Count; i++)
                     {
-                        bool cancellationPending = getlink.CancellationPending;
-                        if (cancellationPending)
+                        if (getlink.CancellationPending)
                         {
                             e.Cancel = true;
                             // Cancelling here returns before any download or file write, so the
@@ -224,7 +212,7 @@ namespace Get_Flickr
                                 // The percentage is the photos done over the service's total. For
                                 // example, 250 of 1000 gives 25. This value is reported on each
                                 // failed attempt, along with the exception text.
-                                getlink.ReportProgress((int)((double)num / (double)obj2[text2.Split(new char[]
+                                getlink.ReportProgress((int)(num / (double)obj2[text2.Split(new char[]
                                 {
                                     '|'
                                 })[0]]["total"] * 100.0), ex.ToString() + "|" + num + "/" + obj2[text2.Split(new char[]
@@ -243,7 +231,7 @@ namespace Get_Flickr
                         // num counts photos across all pages, unlike i, which restarts on every
                         // page.
                         num++;
-                        getlink.ReportProgress((int)((double)num / (double)obj2[text2.Split(new char[]
+                        getlink.ReportProgress((int)(num / (double)obj2[text2.Split(new char[]
                         {
                             '|'
                         })[0]]["total"] * 100.0), "Parsing...|" + num + "/" + obj2[text2.Split(new char[]
@@ -252,16 +240,14 @@ namespace Get_Flickr
                         })[0]]["total"]);
                     }
                     num2++;
-                    bool flag13 = num2 > (int)obj2[text2.Split(new char[]
+                    if (num2 > (int)obj2[text2.Split(new char[]
                     {
                         '|'
-                    })[0]]["pages"];
-                    if (flag13)
+                    })[0]]["pages"])
                     {
                         break;
                     }
                 }
-                bool download = this.download;
                 if (download)
                 {
                     getlink.ReportProgress(0, "Downloading ...|");
@@ -274,8 +260,7 @@ namespace Get_Flickr
                     {
                         foreach (string text4 in gx)
                         {
-                            bool cancellationPending2 = getlink.CancellationPending;
-                            if (cancellationPending2)
+                            if (getlink.CancellationPending)
                             {
                                 // Files already downloaded stay in the folder when the run is
                                 // cancelled.
@@ -307,7 +292,7 @@ namespace Get_Flickr
                             num3++;
                             // Download progress is measured against gx.Count, the addresses
                             // actually collected, and not the service total.
-                            getlink.ReportProgress((int)((double)num3 / (double)gx.Count * 100.0), "Downloading...|" + num3 + "/" + gx.Count);
+                            getlink.ReportProgress((int)((double)num3 / gx.Count * 100.0), "Downloading...|" + num3 + "/" + gx.Count);
                         }
                     }
                 }

@@ -166,7 +166,7 @@ namespace Get_Flickr
                         d_++;
                         // The percentage is per file: with 3 of 12 links done it reports 25, and
                         // it restarts at 0 for the next file.
-                        dow.ReportProgress((int)(((double)d_ / (double)links.Length) * 100), "File: " + f_ + "/" + files.Length + Environment.NewLine + d_ + "/" + links.Length + Environment.NewLine + "Error " + error);
+                        dow.ReportProgress((int)((double)d_ / links.Length * 100), "File: " + f_ + "/" + files.Length + Environment.NewLine + d_ + "/" + links.Length + Environment.NewLine + "Error " + error);
                     }
                 }
                 // Renaming to "-done.txt" marks the list as finished; this throws if that name

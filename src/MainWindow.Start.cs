@@ -22,11 +22,11 @@ namespace Get_Flickr
             {
                 // Both branches return "stat|payload", so callers split on the first '|' to tell a
                 // gallery id from an error message.
-                return (string)(geturl["stat"] + "|" + geturl["gallery"]["gallery_id"]);
+                return geturl["stat"] + "|" + geturl["gallery"]["gallery_id"];
             }
             else
             {
-                return (string)(geturl["stat"] + "|" + geturl["message"]);
+                return geturl["stat"] + "|" + geturl["message"];
             }
         }
 
