@@ -24,25 +24,25 @@ namespace Get_Flickr {
     public partial class MainWindow : MahApps.Metro.Controls.MetroWindow, System.Windows.Markup.IComponentConnector {
 
         private void spec_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e) {
-            string link = "";
-            dynamic link2;
+            string request = "";
+            dynamic lookup;
             string userid;
             spec.ReportProgress(0, "checking link| ");
-            link2 = checkUser(url);
-            if (link2.Split('|')[0] == "ok") {
-                userid = link2.Split('|')[1];
-                link = "https://www.flickr.com/services/rest/?format=json&api_key=YOUR_FLICKR_API_KEY&nojsoncallback=1&method=flickr.photosets.getList&per_page=500&user_id=" + userid;
+            lookup = checkUser(url);
+            if (lookup.Split('|')[0] == "ok") {
+                userid = lookup.Split('|')[1];
+                request = "https://www.flickr.com/services/rest/?format=json&api_key=YOUR_FLICKR_API_KEY&nojsoncallback=1&method=flickr.photosets.getList&per_page=500&user_id=" + userid;
 
-                var status = 1;
-                dynamic oj = json_decode(curl(link));
+                var page = 1;
+                dynamic albums = json_decode(curl(request));
                 var count = 0;
                 var tries = 0;
 
                 System.IO.Directory.CreateDirectory(userid);
 
-                while (status <= (int)oj.photosets.pages) {
+                while (page <= (int)albums.photosets.pages) {
                     try {
-                        oj = json_decode(curl(link + "&page=" + status));
+                        albums = json_decode(curl(request + "&page=" + page));
                     }
                     catch  {
                         if (++tries >= 5) {
@@ -54,17 +54,17 @@ namespace Get_Flickr {
                     }
                     tries = 0;
                     
-                    foreach (var item in oj.photosets.photoset) {
+                    foreach (var item in albums.photosets.photoset) {
                         count += 1;
                         var p = 1;
 
-                        List<string> linkpost = new List<string>();
+                        List<string> links = new List<string>();
                         var current = 0;
-                        var oj2 = json_decode(curl("https://www.flickr.com/services/rest/?format=json&api_key=YOUR_FLICKR_API_KEY&nojsoncallback=1&method=flickr.photosets.getPhotos&photoset_id=" 
+                        var photos = json_decode(curl("https://www.flickr.com/services/rest/?format=json&api_key=YOUR_FLICKR_API_KEY&nojsoncallback=1&method=flickr.photosets.getPhotos&photoset_id=" 
                                         + item.id));
-                        while (p <= (int)oj2.photoset.pages) {
+                        while (p <= (int)photos.photoset.pages) {
                             try {
-                                oj2 = json_decode(curl("https://www.flickr.com/services/rest/?format=json&api_key=YOUR_FLICKR_API_KEY&nojsoncallback=1&method=flickr.photosets.getPhotos&photoset_id=" 
+                                photos = json_decode(curl("https://www.flickr.com/services/rest/?format=json&api_key=YOUR_FLICKR_API_KEY&nojsoncallback=1&method=flickr.photosets.getPhotos&photoset_id=" 
                                             + item.id + "&page=" + p));
                             }
                             catch  {
@@ -77,24 +77,24 @@ namespace Get_Flickr {
                             }
                             tries = 0;
                             
-                            foreach (var itemPhoto in oj2.photoset.photo) {
-                                linkpost.Add(getpic((string)itemPhoto.id));
+                            foreach (var itemPhoto in photos.photoset.photo) {
+                                links.Add(getpic((string)itemPhoto.id));
                                 current += 1;
-                                spec.ReportProgress((int)(count * 100.0 / (double)oj.photosets.total), count + "/" + oj.photosets.total + " " + current + "/" + oj2.photoset.total + "|");
+                                spec.ReportProgress((int)(count * 100.0 / (double)albums.photosets.total), count + "/" + albums.photosets.total + " " + current + "/" + photos.photoset.total + "|");
                             }
                             p += 1;
                         }
                         spec.ReportProgress(0, "Writting to file ...| ");
-                        System.IO.File.WriteAllLines(userid + "/alb-" + item.id + ".txt", linkpost);
+                        System.IO.File.WriteAllLines(userid + "/alb-" + item.id + ".txt", links);
                         spec.ReportProgress(0, "Write to file completed !!!| ");
                     }
 
-                    status += 1;
+                    page += 1;
                 }
                 spec.ReportProgress(0, "Done !!!| ");
             }
             else {
-                spec.ReportProgress(0, "Error: " + link2.Split('|')[1] + "| ");
+                spec.ReportProgress(0, "Error: " + lookup.Split('|')[1] + "| ");
                 return;
             }
         }

@@ -18,35 +18,35 @@ namespace Get_Flickr
             // err is reset on every run, so it counts only the photos skipped and the downloads
             // failed in this run.
             err = 0;
-            string text = "";
-            dynamic obj = "";
-            string text2 = "";
-            string userid = "";
+            string request = "";
+            dynamic lookup = "";
+            string keys = "";
+            string id = "";
             // Every progress message keeps the form "status|detail", and the second part may be
             // blank.
             getlink.ReportProgress(0, "checking link| ");
-            var gx = new List<string>();
+            var links = new List<string>();
             // Only the five mode codes pht, alb, gal, grp and fav set a request; any other value
-            // leaves text empty, and the run then ends without reporting anything.
+            // leaves request empty, and the run then ends without reporting anything.
             if (mode == "pht")
             {
-                obj = checkUser(url);
-                if (obj.Split(new char[]
+                lookup = checkUser(url);
+                if (lookup.Split(new char[]
                 {
                     '|'
                 })[0] == "ok")
                 {
-                    userid = obj.Split(new char[]
+                    id = lookup.Split(new char[]
                     {
                         '|'
                     })[1];
-                    text = "https://www.flickr.com/services/rest/?format=json&api_key=YOUR_API_KEY&nojsoncallback=1&method=flickr.people.getPhotos&per_page=500&user_id=" + userid;
-                    // Used as the folder name and the file name suffix later, together with mode.
-                    text2 = "photos|photo";
+                    request = "https://www.flickr.com/services/rest/?format=json&api_key=YOUR_API_KEY&nojsoncallback=1&method=flickr.people.getPhotos&per_page=500&user_id=" + id;
+                    // id names the folder and the list file later, together with mode.
+                    keys = "photos|photo";
                 }
                 else
                 {
-                    getlink.ReportProgress(0, "Error: " + obj.Split(new char[]
+                    getlink.ReportProgress(0, "Error: " + lookup.Split(new char[]
                     {
                         '|'
                     })[1] + "| ");
@@ -58,22 +58,22 @@ namespace Get_Flickr
                 {
                     try
                     {
-                        obj = json_decode(curl("https://www.flickr.com/services/rest/?method=flickr.photosets.getPhotos&format=json&api_key=YOUR_API_KEY&nojsoncallback=1&photoset_id=" + url.Split(new char[]
+                        lookup = json_decode(curl("https://www.flickr.com/services/rest/?method=flickr.photosets.getPhotos&format=json&api_key=YOUR_API_KEY&nojsoncallback=1&photoset_id=" + url.Split(new char[]
                         {
                             '/'
                         })[6]));
-                        if (obj["stat"] == "ok")
+                        if (lookup["stat"] == "ok")
                         {
-                            userid = obj["photoset"]["id"];
-                            text = "https://www.flickr.com/services/rest/?format=json&api_key=YOUR_API_KEY&nojsoncallback=1&method=flickr.photosets.getPhotos&per_page=500&photoset_id=" + userid;
-                            // text2 holds "wrapper|list" as the two JSON keys for the photo array.
+                            id = lookup["photoset"]["id"];
+                            request = "https://www.flickr.com/services/rest/?format=json&api_key=YOUR_API_KEY&nojsoncallback=1&method=flickr.photosets.getPhotos&per_page=500&photoset_id=" + id;
+                            // keys holds "wrapper|list" as the two JSON keys for the photo array.
                             // Albums answer under "photoset" and every other method under
                             // "photos", which is why this one differs.
-                            text2 = "photoset|photo";
+                            keys = "photoset|photo";
                         }
                         else
                         {
-                            getlink.ReportProgress(0, "Error: " + obj["message"] + "| ");
+                            getlink.ReportProgress(0, "Error: " + lookup["message"] + "| ");
                         }
                     }
                     catch
@@ -85,22 +85,22 @@ namespace Get_Flickr
                 {
                     if (mode == "gal")
                     {
-                        obj = checkGallery(url);
-                        if (obj.Split(new char[]
+                        lookup = checkGallery(url);
+                        if (lookup.Split(new char[]
                         {
                             '|'
                         })[0] == "ok")
                         {
-                            userid = obj.Split(new char[]
+                            id = lookup.Split(new char[]
                             {
                                 '|'
                             })[1];
-                            text = "https://www.flickr.com/services/rest/?format=json&api_key=YOUR_API_KEY&nojsoncallback=1&method=flickr.galleries.getPhotos&per_page=500&gallery_id=" + userid;
-                            text2 = "photos|photo";
+                            request = "https://www.flickr.com/services/rest/?format=json&api_key=YOUR_API_KEY&nojsoncallback=1&method=flickr.galleries.getPhotos&per_page=500&gallery_id=" + id;
+                            keys = "photos|photo";
                         }
                         else
                         {
-                            getlink.ReportProgress(0, "Error: " + obj.Split(new char[]
+                            getlink.ReportProgress(0, "Error: " + lookup.Split(new char[]
                             {
                                 '|'
                             })[1] + "| ");
@@ -110,22 +110,22 @@ namespace Get_Flickr
                     {
                         if (mode == "grp")
                         {
-                            obj = checkGroup(url);
-                            if (obj.Split(new char[]
+                            lookup = checkGroup(url);
+                            if (lookup.Split(new char[]
                             {
                                 '|'
                             })[0] == "ok")
                             {
-                                userid = obj.Split(new char[]
+                                id = lookup.Split(new char[]
                                 {
                                     '|'
                                 })[1];
-                                text = "https://www.flickr.com/services/rest/?format=json&api_key=YOUR_API_KEY&nojsoncallback=1&method=flickr.groups.pools.getPhotos&per_page=500&group_id=" + userid;
-                                text2 = "photos|photo";
+                                request = "https://www.flickr.com/services/rest/?format=json&api_key=YOUR_API_KEY&nojsoncallback=1&method=flickr.groups.pools.getPhotos&per_page=500&group_id=" + id;
+                                keys = "photos|photo";
                             }
                             else
                             {
-                                getlink.ReportProgress(0, "Error: " + obj.Split(new char[]
+                                getlink.ReportProgress(0, "Error: " + lookup.Split(new char[]
                                 {
                                     '|'
                                 })[1] + "| ");
@@ -137,22 +137,22 @@ namespace Get_Flickr
                             {
                                 // Favourites reuse the user lookup; only the API method differs
                                 // from the pht branch.
-                                obj = checkUser(url);
-                                if (obj.Split(new char[]
+                                lookup = checkUser(url);
+                                if (lookup.Split(new char[]
                                 {
                                     '|'
                                 })[0] == "ok")
                                 {
-                                    userid = obj.Split(new char[]
+                                    id = lookup.Split(new char[]
                                     {
                                         '|'
                                     })[1];
-                                    text = "https://www.flickr.com/services/rest/?format=json&api_key=YOUR_API_KEY&nojsoncallback=1&method=flickr.favorites.getList&per_page=500&user_id=" + userid;
-                                    text2 = "photos|photo";
+                                    request = "https://www.flickr.com/services/rest/?format=json&api_key=YOUR_API_KEY&nojsoncallback=1&method=flickr.favorites.getList&per_page=500&user_id=" + id;
+                                    keys = "photos|photo";
                                 }
                                 else
                                 {
-                                    getlink.ReportProgress(0, "Error: " + obj.Split(new char[]
+                                    getlink.ReportProgress(0, "Error: " + lookup.Split(new char[]
                                     {
                                         '|'
                                     })[1] + "| ");
@@ -162,24 +162,24 @@ namespace Get_Flickr
                     }
                 }
             }
-            // This works as the success flag: text stays empty whenever the link check fails or
+            // This works as the success flag: request stays empty whenever the link check fails or
             // throws, so an error message already sent is the last report.
-            if (text != "")
+            if (request != "")
             {
                 getlink.ReportProgress(0, "parsing ...| ");
-                dynamic obj2 = "";
-                int num = 0;
+                dynamic response = "";
+                int count = 0;
                 // Pages are counted from 1. The page count is reread from each response, so the
                 // loop stops after the last page the service reports. It still runs once when that
                 // count is 0.
-                int num2 = 1;
+                int page = 1;
                 while (true)
                 {
-                    obj2 = json_decode(curl(text + "&page=" + num2));
-                    for (int i = 0; i < obj2[text2.Split(new char[]
+                    response = json_decode(curl(request + "&page=" + page));
+                    for (int i = 0; i < response[keys.Split(new char[]
                     {
                         '|'
-                    })[0]][text2.Split(new char[]
+                    })[0]][keys.Split(new char[]
                     {
                         '|'
                     })[1]].Count; i++)
@@ -199,10 +199,10 @@ namespace Get_Flickr
                         {
                             try
                             {
-                                gx.Add(getpic(obj2[text2.Split(new char[]
+                                links.Add(getpic(response[keys.Split(new char[]
                                 {
                                     '|'
-                                })[0]][text2.Split(new char[]
+                                })[0]][keys.Split(new char[]
                                 {
                                     '|'
                                 })[1]][i]["id"].ToString()));
@@ -212,10 +212,10 @@ namespace Get_Flickr
                                 // The percentage is the photos done over the service's total. For
                                 // example, 250 of 1000 gives 25. This value is reported on each
                                 // failed attempt, along with the exception text.
-                                getlink.ReportProgress((int)(num / (double)obj2[text2.Split(new char[]
+                                getlink.ReportProgress((int)(count / (double)response[keys.Split(new char[]
                                 {
                                     '|'
-                                })[0]]["total"] * 100.0), ex.ToString() + "|" + num + "/" + obj2[text2.Split(new char[]
+                                })[0]]["total"] * 100.0), ex.ToString() + "|" + count + "/" + response[keys.Split(new char[]
                                 {
                                     '|'
                                 })[0]]["total"]);
@@ -228,19 +228,19 @@ namespace Get_Flickr
                             }
                             break;
                         }
-                        // num counts photos across all pages, unlike i, which restarts on every
+                        // count runs over the photos of all pages, unlike i, which restarts on every
                         // page.
-                        num++;
-                        getlink.ReportProgress((int)(num / (double)obj2[text2.Split(new char[]
+                        count++;
+                        getlink.ReportProgress((int)(count / (double)response[keys.Split(new char[]
                         {
                             '|'
-                        })[0]]["total"] * 100.0), "Parsing...|" + num + "/" + obj2[text2.Split(new char[]
+                        })[0]]["total"] * 100.0), "Parsing...|" + count + "/" + response[keys.Split(new char[]
                         {
                             '|'
                         })[0]]["total"]);
                     }
-                    num2++;
-                    if (num2 > (int)obj2[text2.Split(new char[]
+                    page++;
+                    if (page > (int)response[keys.Split(new char[]
                     {
                         '|'
                     })[0]]["pages"])
@@ -253,12 +253,12 @@ namespace Get_Flickr
                     getlink.ReportProgress(0, "Downloading ...|");
                     // The folder is relative to the working directory, for example "alb/123".
                     // CreateDirectory does nothing when it already exists.
-                    string text3 = mode + "/" + userid;
-                    Directory.CreateDirectory(text3);
-                    int num3 = 0;
+                    string folder = mode + "/" + id;
+                    Directory.CreateDirectory(folder);
+                    int downloaded = 0;
                     using (WebClient webClient = new WebClient())
                     {
-                        foreach (string text4 in gx)
+                        foreach (string address in links)
                         {
                             if (getlink.CancellationPending)
                             {
@@ -272,10 +272,10 @@ namespace Get_Flickr
                                 // The file is named after the last '/' piece of the address. For
                                 // example, ".../abc_o.jpg" becomes "abc_o.jpg", so an existing
                                 // file with that name is overwritten.
-                                webClient.DownloadFile(text4, text3 + "/" + text4.Split(new char[]
+                                webClient.DownloadFile(address, folder + "/" + address.Split(new char[]
                                 {
                                     '/'
-                                })[text4.Split(new char[]
+                                })[address.Split(new char[]
                                 {
                                     '/'
                                 }).Length - 1]);
@@ -286,13 +286,13 @@ namespace Get_Flickr
                                 // Failed addresses are appended to error.txt, which is kept across
                                 // runs, one line per failure, and the download goes on.
                                 StreamWriter streamWriter = new StreamWriter("error.txt", true);
-                                streamWriter.WriteLine(text4);
+                                streamWriter.WriteLine(address);
                                 streamWriter.Close();
                             }
-                            num3++;
-                            // Download progress is measured against gx.Count, the addresses
+                            downloaded++;
+                            // Download progress is measured against links.Count, the addresses
                             // actually collected, and not the service total.
-                            getlink.ReportProgress((int)((double)num3 / gx.Count * 100.0), "Downloading...|" + num3 + "/" + gx.Count);
+                            getlink.ReportProgress((int)((double)downloaded / links.Count * 100.0), "Downloading...|" + downloaded + "/" + links.Count);
                         }
                     }
                 }
@@ -300,13 +300,13 @@ namespace Get_Flickr
                 {
                     // This opens in overwrite mode, so an earlier list for the same mode and id is
                     // replaced.
-                    StreamWriter streamWriter2 = new StreamWriter(mode + "-" + userid + ".txt");
-                    getlink.ReportProgress(100, "Writting to file..." + mode + "-" + userid + ".txt| ");
-                    foreach (string value in gx)
+                    StreamWriter streamWriter = new StreamWriter(mode + "-" + id + ".txt");
+                    getlink.ReportProgress(100, "Writting to file..." + mode + "-" + id + ".txt| ");
+                    foreach (string value in links)
                     {
-                        streamWriter2.WriteLine(value);
+                        streamWriter.WriteLine(value);
                     }
-                    streamWriter2.Close();
+                    streamWriter.Close();
                 }
                 getlink.ReportProgress(100, "Done !!!|");
             }

@@ -85,7 +85,7 @@ namespace Get_Flickr
             return json["sizes"]["size"][json["sizes"]["size"].Count - 1]["source"].ToString();
         }
 
-        private void _Drop(object sender, DragEventArgs e)
+        private void dro_Drop(object sender, DragEventArgs e)
         {
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
@@ -100,7 +100,7 @@ namespace Get_Flickr
                 dro.IsEnabled = false;
                 // The progress bar is indeterminate when idle and switches to a real percentage
                 // only while a download runs.
-                fuck.IsIndeterminate = false;
+                dropProgress.IsIndeterminate = false;
                 dro.Content = "Downloading...";
                 dow.RunWorkerAsync();
             }
@@ -109,23 +109,23 @@ namespace Get_Flickr
         private void Dow_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             dro.IsEnabled = true;
-            fuck.IsIndeterminate = true;
+            dropProgress.IsIndeterminate = true;
             dro.Content = "Drag file here" + Environment.NewLine + error + " error" + (e.Error != null ? Environment.NewLine + e.Error.Message : "");
         }
 
         private void Dow_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
-            fuck.Value = e.ProgressPercentage;
+            dropProgress.Value = e.ProgressPercentage;
             dro.Content = e.UserState.ToString();
         }
 
         private void Dow_DoWork(object sender, DoWorkEventArgs e)
         {
             error = 0;
-            int f_ = 0;
+            int filesDone = 0;
             foreach (string file in files)
             {
-                f_++;
+                filesDone++;
                 string folder = "";
                 if (!file.Contains("error"))
                 {
@@ -145,14 +145,14 @@ namespace Get_Flickr
                 dow.ReportProgress(0, "Repairing to download...");
                 using (WebClient wc = new WebClient())
                 {
-                    int d_ = 0;
-                    foreach (string i in links)
+                    int linksDone = 0;
+                    foreach (string address in links)
                     {
                         try
                         {
                             // The saved name is the text after the last '/', so two links ending
                             // alike overwrite each other.
-                            wc.DownloadFile(i, folder + "/" + i.Split('/')[i.Split('/').Length - 1]);
+                            wc.DownloadFile(address, folder + "/" + address.Split('/')[address.Split('/').Length - 1]);
                         }
                         catch
                         {
@@ -160,13 +160,13 @@ namespace Get_Flickr
                             // Each failed link is appended to error.txt in the working directory,
                             // so the list of failures grows across runs.
                             StreamWriter sw = new StreamWriter("error.txt", true);
-                            sw.WriteLine(i);
+                            sw.WriteLine(address);
                             sw.Close();
                         }
-                        d_++;
+                        linksDone++;
                         // The percentage is per file: with 3 of 12 links done it reports 25, and
                         // it restarts at 0 for the next file.
-                        dow.ReportProgress((int)((double)d_ / links.Length * 100), "File: " + f_ + "/" + files.Length + Environment.NewLine + d_ + "/" + links.Length + Environment.NewLine + "Error " + error);
+                        dow.ReportProgress((int)((double)linksDone / links.Length * 100), "File: " + filesDone + "/" + files.Length + Environment.NewLine + linksDone + "/" + links.Length + Environment.NewLine + "Error " + error);
                     }
                 }
                 // Renaming to "-done.txt" marks the list as finished; this throws if that name

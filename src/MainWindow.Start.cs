@@ -14,19 +14,19 @@ namespace Get_Flickr
     {
         string checkGallery(string link) /* GalleryURL Decoder */
         {
-            var geturl = json_decode(curl("https://www.flickr.com/services/rest/?method=flickr.urls.lookupGallery&format=json&api_key=YOUR_API_KEY&nojsoncallback=1&url=" + Uri.EscapeDataString(link)));
+            var data = json_decode(curl("https://www.flickr.com/services/rest/?method=flickr.urls.lookupGallery&format=json&api_key=YOUR_API_KEY&nojsoncallback=1&url=" + Uri.EscapeDataString(link)));
 
             // The lookup answers with "stat" set to "ok" on success; any other value is treated as
             // failure and carries a "message" field instead of a "gallery" object.
-            if (geturl["stat"] == "ok")
+            if (data["stat"] == "ok")
             {
                 // Both branches return "stat|payload", so callers split on the first '|' to tell a
                 // gallery id from an error message.
-                return geturl["stat"] + "|" + geturl["gallery"]["gallery_id"];
+                return data["stat"] + "|" + data["gallery"]["gallery_id"];
             }
             else
             {
-                return geturl["stat"] + "|" + geturl["message"];
+                return data["stat"] + "|" + data["message"];
             }
         }
 

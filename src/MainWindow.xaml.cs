@@ -30,11 +30,11 @@ namespace Get_Flickr
         /// </summary>
         private string checkUser(string link)
         {
-            dynamic li = json_decode(curl("https://www.flickr.com/services/rest/?method=flickr.urls.lookupUser&format=json&api_key=YOUR_API_KEY&nojsoncallback=1&url=" + System.Uri.EscapeDataString(link)));
-            if (li["stat"] == "ok")
-                return li["stat"] + "|" + li["user"]["id"];
+            dynamic data = json_decode(curl("https://www.flickr.com/services/rest/?method=flickr.urls.lookupUser&format=json&api_key=YOUR_API_KEY&nojsoncallback=1&url=" + System.Uri.EscapeDataString(link)));
+            if (data["stat"] == "ok")
+                return data["stat"] + "|" + data["user"]["id"];
 
-            return li["stat"] + "|" + li["message"];
+            return data["stat"] + "|" + data["message"];
         }
     }
 }
